@@ -551,7 +551,7 @@ namespace Lorririx.API.Security
                 return "";
 
             string encryptedString = null;
-            byte[] key = getbyte(TextDecode("aH2DWVx8acktRsW2AV0Z2/jTrM8J3N1bXMhKtM1C5f0="));
+            byte[] key = getbyte(TextDecode("TMqj64RyFn7ws4PjjMXpCAt31fU/EaDlfiIpAWEo8DA="));
 
             try
             {
@@ -590,7 +590,7 @@ namespace Lorririx.API.Security
 
             string decryptedString = null;
             byte[] byteBuffer = null;
-            byte[] key = getbyte(TextDecode("aH2DWVx8acktRsW2AV0Z2/jTrM8J3N1bXMhKtM1C5f0="));
+            byte[] key = getbyte(TextDecode("TMqj64RyFn7ws4PjjMXpCAt31fU/EaDlfiIpAWEo8DA="));
             try
             {
                 byteBuffer = Convert.FromBase64String(encryptedString);
