@@ -58,8 +58,8 @@ namespace Lorririx.API
             }
             finally
             {
-                ostream.Close();
                 reader.Close();
+                ostream.Close();
             }
             return resInfo;
         }
@@ -89,8 +89,8 @@ namespace Lorririx.API
             }
             finally
             {
-                ostream.Close();
                 reader.Close();
+                ostream.Close();
             }
             return resInfo;
         }
@@ -222,7 +222,7 @@ namespace Lorririx.API
         /// <param name="s"></param>
         public void SetIV(string s)
         {
-            if (s.Length != 8)
+            if (s.Length != 16)
             {
                 iv = null;
                 return;
