@@ -38,12 +38,12 @@ namespace Lorririx.API
         /// <returns>配置数据</returns>
         public XmlDocument Read(string file)
         {
+            ICryptoTransform trans = symm.CreateDecryptor(key, iv);
             FileStream ostream = File.Open(file, FileMode.Open, FileAccess.Read);
 
             XmlDocument resInfo = new XmlDocument();
             resInfo.XmlResolver = null;
 
-            ICryptoTransform trans = symm.CreateDecryptor(key, iv);
             CryptoStream cstream = new CryptoStream(ostream,
                             trans, CryptoStreamMode.Read);
             StreamReader reader = new StreamReader(cstream, Encoding.UTF8);
@@ -70,11 +70,11 @@ namespace Lorririx.API
         /// <returns>DataSet型数据</returns>
         public DataSet ReadXml(string file)
         {
+            ICryptoTransform trans = symm.CreateDecryptor(key, iv);
             FileStream ostream = File.Open(file, FileMode.Open, FileAccess.Read);
 
             DataSet resInfo = new DataSet();
 
-            ICryptoTransform trans = symm.CreateDecryptor(key, iv);
             CryptoStream cstream = new CryptoStream(ostream,
                             trans, CryptoStreamMode.Read);
             StreamReader reader = new StreamReader(cstream, Encoding.UTF8);
@@ -172,21 +172,32 @@ namespace Lorririx.API
         /// <param name="file">完整文件路径</param>
         public void Encrypto(string file)
         {
-            string tempFileName = Path.GetTempFileName();
-
             FileStream s1 = File.Open(file, FileMode.Open, FileAccess.Read);
+            string tempFileName = Path.GetTempFileName();
             FileStream s2 = File.Open(tempFileName, FileMode.Open, FileAccess.Write);
 
-            ICryptoTransform trans = symm.CreateEncryptor(key, iv);
-            CryptoStream cstream = new CryptoStream(s2,
-                trans, CryptoStreamMode.Write);
-            BinaryReader reader = new BinaryReader(s1);
+            try
+            {
+                ICryptoTransform trans = symm.CreateEncryptor(key, iv);
+                CryptoStream cstream = new CryptoStream(s2,
+                    trans, CryptoStreamMode.Write);
+                BinaryReader reader = new BinaryReader(s1);
 
-            cstream.Write(reader.ReadBytes((int)s1.Length), 0, (int)s1.Length);
-            cstream.FlushFinalBlock();
-            cstream.Close();
-            s1.Close();
-            s2.Close();
+                cstream.Write(reader.ReadBytes((int)s1.Length), 0, (int)s1.Length);
+                cstream.FlushFinalBlock();
+                cstream.Close();
+            }
+            catch
+            {
+                s2.Close();
+                File.Delete(tempFileName);
+                throw;
+            }
+            finally
+            {
+                s1.Close();
+                s2.Close();
+            }
             File.Delete(file);
             File.Move(tempFileName, file);
         }
@@ -197,21 +208,32 @@ namespace Lorririx.API
         /// <param name="file">完整文件路径</param>
         public void Decrypto(string file)
         {
-            string tempFileName = Path.GetTempFileName();
-
             FileStream s1 = File.Open(file, FileMode.Open, FileAccess.Read);
+            string tempFileName = Path.GetTempFileName();
             FileStream s2 = File.Open(tempFileName, FileMode.Open, FileAccess.Write);
 
-            ICryptoTransform trans = symm.CreateDecryptor(key, iv);
-            CryptoStream cstream = new CryptoStream(s2,
-                trans, CryptoStreamMode.Write);
-            BinaryReader reader = new BinaryReader(s1);
+            try
+            {
+                ICryptoTransform trans = symm.CreateDecryptor(key, iv);
+                CryptoStream cstream = new CryptoStream(s2,
+                    trans, CryptoStreamMode.Write);
+                BinaryReader reader = new BinaryReader(s1);
 
-            cstream.Write(reader.ReadBytes((int)s1.Length), 0, (int)s1.Length);
-            cstream.FlushFinalBlock();
-            cstream.Close();
-            s1.Close();
-            s2.Close();
+                cstream.Write(reader.ReadBytes((int)s1.Length), 0, (int)s1.Length);
+                cstream.FlushFinalBlock();
+                cstream.Close();
+            }
+            catch
+            {
+                s2.Close();
+                File.Delete(tempFileName);
+                throw;
+            }
+            finally
+            {
+                s1.Close();
+                s2.Close();
+            }
             File.Delete(file);
             File.Move(tempFileName, file);
         }
