@@ -27,8 +27,8 @@ namespace Lorririx.API
         public FileCryptor()
         {
             symm = new RijndaelManaged();
-            key = new byte[32]; // placeholder key
-            iv = new byte[16];  // placeholder iv
+            key = new byte[32];
+            iv = new byte[16];
         }
 
         /// <summary>
@@ -39,12 +39,12 @@ namespace Lorririx.API
         public XmlDocument Read(string file)
         {
             ICryptoTransform trans = symm.CreateDecryptor(key, iv);
-            FileStream ostream = File.Open(file, FileMode.Open, FileAccess.Read);
+            FileStream fileStream = File.Open(file, FileMode.Open, FileAccess.Read);
 
             XmlDocument resInfo = new XmlDocument();
             resInfo.XmlResolver = null;
 
-            CryptoStream cstream = new CryptoStream(ostream,
+            CryptoStream cstream = new CryptoStream(fileStream,
                             trans, CryptoStreamMode.Read);
             StreamReader reader = new StreamReader(cstream, Encoding.UTF8);
             //Read out the encrypted file from the stream
@@ -59,7 +59,7 @@ namespace Lorririx.API
             finally
             {
                 reader.Close();
-                ostream.Close();
+                fileStream.Close();
             }
             return resInfo;
         }
@@ -71,11 +71,11 @@ namespace Lorririx.API
         public DataSet ReadXml(string file)
         {
             ICryptoTransform trans = symm.CreateDecryptor(key, iv);
-            FileStream ostream = File.Open(file, FileMode.Open, FileAccess.Read);
+            FileStream fileStream = File.Open(file, FileMode.Open, FileAccess.Read);
 
             DataSet resInfo = new DataSet();
 
-            CryptoStream cstream = new CryptoStream(ostream,
+            CryptoStream cstream = new CryptoStream(fileStream,
                             trans, CryptoStreamMode.Read);
             StreamReader reader = new StreamReader(cstream, Encoding.UTF8);
             //Read out the encrypted file from the stream
@@ -90,7 +90,7 @@ namespace Lorririx.API
             finally
             {
                 reader.Close();
-                ostream.Close();
+                fileStream.Close();
             }
             return resInfo;
         }
@@ -102,7 +102,7 @@ namespace Lorririx.API
         /// <param name="fileName">保存文件路径</param>
         public void Write(ref XmlDocument Xdoc, string fileName)
         {
-            FileStream istream = File.Open(fileName, FileMode.Create, FileAccess.Write);
+            FileStream fileStream = File.Open(fileName, FileMode.Create, FileAccess.Write);
             MemoryStream tempStream = new MemoryStream();
             XmlTextWriter writer = new XmlTextWriter(tempStream, Encoding.UTF8);
             writer.Formatting = Formatting.Indented;
@@ -112,7 +112,7 @@ namespace Lorririx.API
                 Xdoc.Save(writer);
                 tempStream.Seek(0, SeekOrigin.Begin);
                 ICryptoTransform trans = symm.CreateEncryptor(key, iv);
-                CryptoStream cstream = new CryptoStream(istream,
+                CryptoStream cstream = new CryptoStream(fileStream,
                    trans, CryptoStreamMode.Write);
                 BinaryReader reader = new BinaryReader(tempStream);
 
@@ -127,7 +127,7 @@ namespace Lorririx.API
             finally
             {
                 tempStream.Close();
-                istream.Close();
+                fileStream.Close();
             }
         }
 
@@ -138,7 +138,7 @@ namespace Lorririx.API
         /// <param name="fileName">保存文件路径</param>
         public void WriteXml(DataSet ds, string fileName)
         {
-            FileStream istream = File.Open(fileName, FileMode.Create, FileAccess.Write);
+            FileStream fileStream = File.Open(fileName, FileMode.Create, FileAccess.Write);
             MemoryStream tempStream = new MemoryStream();
             XmlTextWriter writer = new XmlTextWriter(tempStream, Encoding.UTF8);
             writer.Formatting = Formatting.Indented;
@@ -148,7 +148,7 @@ namespace Lorririx.API
                 ds.WriteXml(writer, XmlWriteMode.WriteSchema);
                 tempStream.Seek(0, SeekOrigin.Begin);
                 ICryptoTransform trans = symm.CreateEncryptor(key, iv);
-                CryptoStream cstream = new CryptoStream(istream,
+                CryptoStream cstream = new CryptoStream(fileStream,
                    trans, CryptoStreamMode.Write);
                 BinaryReader reader = new BinaryReader(tempStream);
 
@@ -163,7 +163,7 @@ namespace Lorririx.API
             finally
             {
                 tempStream.Close();
-                istream.Close();
+                fileStream.Close();
             }
         }
         /// <summary>
