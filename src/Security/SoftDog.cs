@@ -522,7 +522,7 @@ namespace Lorririx.API.Security
         /// strOriginal:明文
         /// 返回:MD5代码
         ///------------------------------------------------------
-        private static string Encoding(string strOriginal)
+        private static string Md5Code(string strOriginal)
         {
             Byte[] temp = new System.Text.UnicodeEncoding().GetBytes(strOriginal);
             Byte[] temp1 = ((HashAlgorithm)CryptoConfig.CreateFromName("MD5")).ComputeHash(temp);
@@ -597,7 +597,6 @@ namespace Lorririx.API.Security
                 byte[] byteHash = null;
                 MD5CryptoServiceProvider objMD5CryptoService = new MD5CryptoServiceProvider();
                 byteHash = objMD5CryptoService.ComputeHash(key);
-                objMD5CryptoService = null;
                 TripleDESCryptoServiceProvider objDESCrypto = new
                     TripleDESCryptoServiceProvider();
                 objDESCrypto.Key = byteHash;
@@ -605,9 +604,8 @@ namespace Lorririx.API.Security
                 decryptedString = ASCIIEncoding.ASCII.GetString(objDESCrypto.CreateDecryptor().
                         TransformFinalBlock(byteBuffer, 0, byteBuffer.Length));
             }
-            catch (Exception ex)
+            catch
             {
-                string EM = ex.Message;
                 throw;
             }
             return
@@ -634,7 +632,6 @@ namespace Lorririx.API.Security
                 byte[] byteHash = null;
                 MD5CryptoServiceProvider objMD5CryptoService = new MD5CryptoServiceProvider();
                 byteHash = objMD5CryptoService.ComputeHash(key);
-                objMD5CryptoService = null;
                 TripleDESCryptoServiceProvider objDESCrypto = new
                     TripleDESCryptoServiceProvider();
                 objDESCrypto.Key = byteHash;
@@ -642,9 +639,8 @@ namespace Lorririx.API.Security
                 decryptedString = ASCIIEncoding.ASCII.GetString(objDESCrypto.CreateDecryptor().
                         TransformFinalBlock(byteBuffer, 0, byteBuffer.Length));
             }
-            catch (Exception ex)
+            catch
             {
-                string EM = ex.Message;
                 throw;
             }
             return
@@ -664,7 +660,6 @@ namespace Lorririx.API.Security
             byte[] byIV = System.Text.ASCIIEncoding.ASCII.GetBytes(IV_64);
 
             DESCryptoServiceProvider cryptoProvider = new DESCryptoServiceProvider();
-            int i = cryptoProvider.KeySize;
             MemoryStream ms = new MemoryStream();
             CryptoStream cst = new CryptoStream(ms, cryptoProvider.CreateEncryptor(byKey, byIV), CryptoStreamMode.Write);
 
