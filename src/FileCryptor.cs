@@ -172,34 +172,7 @@ namespace Lorririx.API
         /// <param name="file">完整文件路径</param>
         public void Encrypto(string file)
         {
-            FileStream s1 = File.Open(file, FileMode.Open, FileAccess.Read);
-            string tempFileName = Path.GetTempFileName();
-            FileStream s2 = File.Open(tempFileName, FileMode.Open, FileAccess.Write);
-
-            try
-            {
-                ICryptoTransform trans = symm.CreateEncryptor(key, iv);
-                CryptoStream cstream = new CryptoStream(s2,
-                    trans, CryptoStreamMode.Write);
-                BinaryReader reader = new BinaryReader(s1);
-
-                cstream.Write(reader.ReadBytes((int)s1.Length), 0, (int)s1.Length);
-                cstream.FlushFinalBlock();
-                cstream.Close();
-            }
-            catch
-            {
-                s2.Close();
-                File.Delete(tempFileName);
-                throw;
-            }
-            finally
-            {
-                s1.Close();
-                s2.Close();
-            }
-            File.Delete(file);
-            File.Move(tempFileName, file);
+            CryptFile(file, symm.CreateEncryptor);
         }
 
         /// <summary>
@@ -208,13 +181,23 @@ namespace Lorririx.API
         /// <param name="file">完整文件路径</param>
         public void Decrypto(string file)
         {
+            CryptFile(file, symm.CreateDecryptor);
+        }
+
+        /// <summary>
+        /// 用给定的加密或解密器改写文件
+        /// </summary>
+        /// <param name="file">完整文件路径</param>
+        /// <param name="createTransform">symm.CreateEncryptor 或 symm.CreateDecryptor</param>
+        private void CryptFile(string file, Func<byte[], byte[], ICryptoTransform> createTransform)
+        {
             FileStream s1 = File.Open(file, FileMode.Open, FileAccess.Read);
             string tempFileName = Path.GetTempFileName();
             FileStream s2 = File.Open(tempFileName, FileMode.Open, FileAccess.Write);
 
             try
             {
-                ICryptoTransform trans = symm.CreateDecryptor(key, iv);
+                ICryptoTransform trans = createTransform(key, iv);
                 CryptoStream cstream = new CryptoStream(s2,
                     trans, CryptoStreamMode.Write);
                 BinaryReader reader = new BinaryReader(s1);
